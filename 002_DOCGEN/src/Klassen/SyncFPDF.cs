@@ -1,0 +1,29 @@
+using Model;
+using Syncfusion.DocIO;
+using Syncfusion.DocIO.DLS;
+using Syncfusion.Pdf;
+using Syncfusion.Pdf.Grid;
+using Syncfusion.Pdf.Graphics;
+using Syncfusion.XlsIO;
+
+namespace DOCGEN.Klassen
+{
+    /// <summary>
+    /// Has only an empty constructor, so creating it does no work.
+    /// </summary>
+    public class SyncFPDF
+    {
+        public SyncFPDF()
+        {
+
+        }
+
+    }
+
+    class SyndFExcel
+    {
+        public SyndFExcel() { }
+    }
+
+
+}

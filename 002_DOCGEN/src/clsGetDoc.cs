@@ -1,0 +1,126 @@
+using System;
+using beltatra_dms;
+using Helper;
+using NLog;
+using Syncfusion.XlsIO;
+
+namespace DOCGEN
+{
+    public class clsGetDoc
+    {
+        string connectionstring = "";
+        public clsGetDoc(string Connectionstring)
+        {
+            connectionstring = Connectionstring;
+        }
+        public String test_filetype(string filename)
+        {
+            string base64 = ConvertFileToBase64(filename);
+            string x = get_doc_filetype(base64);
+
+            return"";
+        }
+
+        public String GetDocAsPDF(string Docid)
+        {
+           
+            string x=GetDoc(Docid);
+
+            return "";
+        }
+        public String GetDoc(string Docid)
+        {
+            BELTATRA_Database.BELTATRA_DB db = new BELTATRA_Database.BELTATRA_DB(connectionstring);
+            db.GetDocumentAsBase64(Docid);
+            if (Docid != "")
+            {
+            
+                return "";
+            }
+            else
+            {
+                return "";
+            }
+           
+
+        }
+
+        public String ConvertFileToBase64(string fileName)
+        {
+           
+            string base64 = "";
+           using (System.IO.FileStream inFile = new System.IO.FileStream(fileName, System.IO.FileMode.Open))
+           {
+               System.IO.BinaryReader binReader = new System.IO.BinaryReader(inFile);
+
+               // ReadBytes takes the whole file in one call; files over int.MaxValue bytes
+               // overflow the conversion.
+               byte[] binFile = binReader.ReadBytes(Convert.ToInt32(inFile.Length));
+
+               base64 = Convert.ToBase64String(binFile);
+               inFile.Close();
+           }
+           return base64;
+        }
+
+
+        /// <summary>
+        /// Tries Word, then Excel, then PDF on the same bytes and returns the first format that
+        /// loads; returns an empty string when none of them can open the data.
+        /// </summary>
+        public string get_doc_filetype(string document)
+        {
+            var sFileReturn = "";
+
+            // Invalid base64 throws here, before any of the guarded attempts.
+            System.IO.MemoryStream stream = new System.IO.MemoryStream(Convert.FromBase64String(document));
+            
+            try
+            {
+                Syncfusion.DocIO.DLS.WordDocument test_1st_wordDoc = new Syncfusion.DocIO.DLS.WordDocument(stream);
+                sFileReturn = test_1st_wordDoc.ActualFormatType.ToString();
+                test_1st_wordDoc = null;
+
+                return sFileReturn;
+            }
+            catch { }
+            finally { }
+
+            // The stream is reused after the Word attempt, so its position may no longer be at the
+            // start when the workbook is opened.
+            try
+            {
+                ExcelEngine excelEngine = new ExcelEngine();
+                IApplication app = excelEngine.Excel;
+                IWorkbook workbook = app.Workbooks.Open(stream);
+
+                sFileReturn = workbook.Version.ToString();
+                workbook = null;
+                app = null;
+                excelEngine = null;
+
+                return sFileReturn;
+            }
+            catch { }
+            finally { }
+
+
+          
+            try
+            {
+                // Decodes the base64 again instead of using the stream, so the PDF check does not
+                // depend on where the earlier attempts left the stream position.
+                Syncfusion.Pdf.Parsing.PdfLoadedDocument pdfDocument = new Syncfusion.Pdf.Parsing.PdfLoadedDocument(EncodeExtensions.DecodeBase642ByteArray(document));
+                pdfDocument = null;
+               
+
+                return "PDF";
+            }
+            catch { }
+            finally { }
+            return sFileReturn;
+
+        }
+
+    }
+}
