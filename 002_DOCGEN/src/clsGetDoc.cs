@@ -18,24 +18,32 @@ namespace DOCGEN
             string base64 = ConvertFileToBase64(filename);
             string x = get_doc_filetype(base64);
 
-            return"";
+            return x;
         }
 
         public String GetDocAsPDF(string Docid)
         {
            
             string x=GetDoc(Docid);
-
+            if (get_doc_filetype(x) == "PDF")
+                return x;
+            try
+            {
+                System.IO.MemoryStream pdf = new System.IO.MemoryStream();
+                new Syncfusion.DocToPDFConverter.DocToPDFConverter().ConvertToPDF(new Syncfusion.DocIO.DLS.WordDocument(new System.IO.MemoryStream(EncodeExtensions.DecodeBase642ByteArray(x)))).Save(pdf);
+                return Convert.ToBase64String(pdf.ToArray());
+            }
+            catch { }
             return "";
         }
         public String GetDoc(string Docid)
         {
             BELTATRA_Database.BELTATRA_DB db = new BELTATRA_Database.BELTATRA_DB(connectionstring);
-            db.GetDocumentAsBase64(Docid);
+            string x = db.GetDocumentAsBase64(Docid);
             if (Docid != "")
             {
             
-                return "";
+                return x;
             }
             else
             {

@@ -38,7 +38,7 @@ namespace DOCGEN.Generator
             string dokumenttyp="";
 
             // Vorlage holen
-            dt =db.Get_Vorlage_By_DokumentID(DokumentID);
+            dt =db.Get_Vorlage_By_DokumentID(dokumentid);
             // The tables are cleared before the next query on the same db object.
             db.dsdaten.Tables.Clear();
 

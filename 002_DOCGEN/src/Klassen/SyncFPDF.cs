@@ -2,8 +2,6 @@ using Model;
 using Syncfusion.DocIO;
 using Syncfusion.DocIO.DLS;
 using Syncfusion.Pdf;
-using Syncfusion.Pdf.Grid;
-using Syncfusion.Pdf.Graphics;
 using Syncfusion.XlsIO;
 
 namespace DOCGEN.Klassen

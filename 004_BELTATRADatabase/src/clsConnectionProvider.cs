@@ -1,0 +1,6 @@
+namespace beltatra_dms
+{
+    public class clsConnectionProvider
+    {
+    }
+}
