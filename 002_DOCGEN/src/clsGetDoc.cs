@@ -25,15 +25,15 @@ namespace DOCGEN
         {
            
             string x=GetDoc(Docid);
-            if (get_doc_filetype(x) == "PDF")
+            string typ = get_doc_filetype(x);
+            if (typ == "PDF")
                 return x;
-            try
+            if (Enum.IsDefined(typeof(Syncfusion.DocIO.FormatType), typ))
             {
                 System.IO.MemoryStream pdf = new System.IO.MemoryStream();
                 new Syncfusion.DocToPDFConverter.DocToPDFConverter().ConvertToPDF(new Syncfusion.DocIO.DLS.WordDocument(new System.IO.MemoryStream(EncodeExtensions.DecodeBase642ByteArray(x)))).Save(pdf);
                 return Convert.ToBase64String(pdf.ToArray());
             }
-            catch { }
             return "";
         }
         public String GetDoc(string Docid)
