@@ -66,6 +66,7 @@ namespace DOCGEN.Tests
             string anzahl = Sql("select count(*) from dokumente");
             DocGen ohne = Anlegen("DOCX", Vorlage, "false", Wert("Anrede", "", "", "Hallo"));
             Assert.Equal("", ohne.DokumentID);
+            Assert.Equal("", Anlegen("DOCX", Vorlage, null).DokumentID);
             Assert.Equal(anzahl, Sql("select count(*) from dokumente"));
         }
 
@@ -102,15 +103,35 @@ namespace DOCGEN.Tests
             XElement faksimile = absaetze.Single(a => a.Descendants(W + "drawing").Any());
             Assert.Equal("Erika Müller", Text(faksimile));
             Assert.Equal(absaetze.IndexOf(faksimile) + 1, texte.IndexOf("ZenvoNo"));
+            Assert.Equal("Ende", texte[texte.IndexOf("ZenvoNo") + 1]);
         }
 
         [Fact]
         public void Generate_Word_ohne_Faksimile()
         {
+            string kopie = @"x:\docdemo\unterschriften\gaga.docx";
+            File.Delete(kopie);
             clsDocData docdata = new clsDocData { As_Faksimile = "False", DocValues = new List<clsDocValue> { Wert("TGEDKVornameNameLinksB99", "", "", "Erika Müller") } };
             List<XElement> absaetze = Absaetze(new SynFWord().Generate_Word(Vorlage, docdata));
             Assert.Contains("Erika Müller", absaetze.Select(Text));
             Assert.DoesNotContain(absaetze, a => a.Descendants(W + "drawing").Any());
+            Assert.False(File.Exists(kopie));
+        }
+
+        [Fact]
+        public void Generate_Word_Faksimile_ohne_Platzhalter()
+        {
+            MemoryStream vorlage = new MemoryStream();
+            vorlage.Write(Convert.FromBase64String(Vorlage), 0, Convert.FromBase64String(Vorlage).Length);
+            using (ZipArchive zip = new ZipArchive(vorlage, ZipArchiveMode.Update, true))
+            using (Stream teil = zip.GetEntry("word/document.xml").Open())
+            {
+                byte[] xml = Encoding.UTF8.GetBytes(new StreamReader(teil).ReadToEnd().Replace("ZenvoNo", "Zenvo"));
+                teil.SetLength(0);
+                teil.Write(xml, 0, xml.Length);
+            }
+            clsDocData docdata = new clsDocData { As_Faksimile = "True", DocValues = new List<clsDocValue> { Wert("Anrede", "", "", "Hallo") } };
+            Assert.Contains("Anrede: Hallo", Absaetze(new SynFWord().Generate_Word(Convert.ToBase64String(vorlage.ToArray()), docdata)).Select(Text));
         }
 
         [Fact]

@@ -51,7 +51,7 @@ namespace DOCGEN
         {
             DocData = docdata;
 
-            if(DocData.UseBELTATRA_Values.ToUpper()=="TRUE")
+            if((DocData.UseBELTATRA_Values ?? "").ToUpper()=="TRUE")
             {
                 DokumentID=db.Create_BELTATRA_Doc(DocData);
             }

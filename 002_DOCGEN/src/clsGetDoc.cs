@@ -31,7 +31,11 @@ namespace DOCGEN
             if (Enum.IsDefined(typeof(Syncfusion.DocIO.FormatType), typ))
             {
                 System.IO.MemoryStream pdf = new System.IO.MemoryStream();
-                new Syncfusion.DocToPDFConverter.DocToPDFConverter().ConvertToPDF(new Syncfusion.DocIO.DLS.WordDocument(new System.IO.MemoryStream(EncodeExtensions.DecodeBase642ByteArray(x)))).Save(pdf);
+                Syncfusion.DocIO.DLS.WordDocument wordDoc = new Syncfusion.DocIO.DLS.WordDocument(new System.IO.MemoryStream(EncodeExtensions.DecodeBase642ByteArray(x)));
+                Syncfusion.Pdf.PdfDocument pdfDoc = new Syncfusion.DocToPDFConverter.DocToPDFConverter().ConvertToPDF(wordDoc);
+                pdfDoc.Save(pdf);
+                pdfDoc.Close(true);
+                wordDoc.Close();
                 return Convert.ToBase64String(pdf.ToArray());
             }
             return "";
@@ -57,7 +61,7 @@ namespace DOCGEN
         {
            
             string base64 = "";
-           using (System.IO.FileStream inFile = new System.IO.FileStream(fileName, System.IO.FileMode.Open))
+           using (System.IO.FileStream inFile = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
            {
                System.IO.BinaryReader binReader = new System.IO.BinaryReader(inFile);
 
@@ -87,6 +91,7 @@ namespace DOCGEN
             {
                 Syncfusion.DocIO.DLS.WordDocument test_1st_wordDoc = new Syncfusion.DocIO.DLS.WordDocument(stream);
                 sFileReturn = test_1st_wordDoc.ActualFormatType.ToString();
+                test_1st_wordDoc.Close();
                 test_1st_wordDoc = null;
 
                 return sFileReturn;
@@ -94,10 +99,10 @@ namespace DOCGEN
             catch { }
             finally { }
 
-            // The stream is reused after the Word attempt, so its position may no longer be at the
-            // start when the workbook is opened.
+            // The stream is reused after the Word attempt, so it is rewound before the workbook is opened.
             try
             {
+                stream.Position = 0;
                 ExcelEngine excelEngine = new ExcelEngine();
                 IApplication app = excelEngine.Excel;
                 IWorkbook workbook = app.Workbooks.Open(stream);
@@ -105,6 +110,7 @@ namespace DOCGEN
                 sFileReturn = workbook.Version.ToString();
                 workbook = null;
                 app = null;
+                excelEngine.Dispose();
                 excelEngine = null;
 
                 return sFileReturn;
@@ -119,6 +125,7 @@ namespace DOCGEN
                 // Decodes the base64 again instead of using the stream, so the PDF check does not
                 // depend on where the earlier attempts left the stream position.
                 Syncfusion.Pdf.Parsing.PdfLoadedDocument pdfDocument = new Syncfusion.Pdf.Parsing.PdfLoadedDocument(EncodeExtensions.DecodeBase642ByteArray(document));
+                pdfDocument.Close(true);
                 pdfDocument = null;
                
 

@@ -20,6 +20,11 @@ namespace Syncfusion.Pdf
         }
 
         public void Save(Stream stream) => stream.Write(inhalt, 0, inhalt.Length);
+
+        // The document is only bytes in memory; there is nothing to release.
+        public void Close(bool completely)
+        {
+        }
     }
 }
 
@@ -27,10 +32,14 @@ namespace Syncfusion.Pdf.Parsing
 {
     public class PdfLoadedDocument
     {
+        readonly UglyToad.PdfPig.PdfDocument gelesen;
+
         public PdfLoadedDocument(byte[] file)
         {
-            UglyToad.PdfPig.PdfDocument.Open(file).Dispose();
+            gelesen = UglyToad.PdfPig.PdfDocument.Open(file);
         }
+
+        public void Close(bool completely) => gelesen.Dispose();
     }
 }
 

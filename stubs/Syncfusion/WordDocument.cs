@@ -53,7 +53,10 @@ namespace Syncfusion.DocIO.DLS
 
         public WordDocument(Stream stream, FormatType type)
         {
-            using (ZipArchive zip = new ZipArchive(stream, ZipArchiveMode.Read, true))
+            // Like any reader of a stream, from its current position on.
+            MemoryStream rest = new MemoryStream();
+            stream.CopyTo(rest);
+            using (ZipArchive zip = new ZipArchive(rest, ZipArchiveMode.Read))
                 foreach (ZipArchiveEntry eintrag in zip.Entries)
                     using (MemoryStream m = new MemoryStream())
                     {
@@ -75,8 +78,9 @@ namespace Syncfusion.DocIO.DLS
         {
             string grenze = wholeWord ? @"\b" : "";
             Regex suche = new Regex(grenze + Regex.Escape(given) + grenze, caseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase);
-            return Xml.Descendants(W + "p").Select(p => new WParagraph { Doc = this, X = p })
+            TextSelection[] gefunden = Xml.Descendants(W + "p").Select(p => new WParagraph { Doc = this, X = p })
                 .SelectMany(p => suche.Matches(p.Text).Cast<Match>().Select(m => new TextSelection(p, m))).ToArray();
+            return gefunden.Length == 0 ? null : gefunden;
         }
 
         public void Save(Stream stream, FormatType formatType)
@@ -86,12 +90,6 @@ namespace Syncfusion.DocIO.DLS
                 foreach (KeyValuePair<string, byte[]> teil in teile)
                     using (Stream s = zip.CreateEntry(teil.Key).Open())
                         s.Write(teil.Value, 0, teil.Value.Length);
-        }
-
-        public void Save(string fileName)
-        {
-            using (FileStream datei = File.Create(fileName))
-                Save(datei, ActualFormatType);
         }
 
         public void Close()

@@ -24,7 +24,7 @@ namespace Syncfusion.XlsIO
         ExcelVersion Version { get; }
     }
 
-    public class ExcelEngine
+    public class ExcelEngine : IDisposable
     {
         public IApplication Excel { get; } = new Anwendung();
 
@@ -37,8 +37,10 @@ namespace Syncfusion.XlsIO
             // The version from the AppVersion that the writing program noted in docProps/app.xml.
             public IWorkbook Open(Stream stream)
             {
-                stream.Position = 0;
-                using (ZipArchive zip = new ZipArchive(stream, ZipArchiveMode.Read, true))
+                // Like any reader of a stream, from its current position on.
+                MemoryStream rest = new MemoryStream();
+                stream.CopyTo(rest);
+                using (ZipArchive zip = new ZipArchive(rest, ZipArchiveMode.Read))
                 {
                     if (zip.GetEntry("xl/workbook.xml") == null)
                         throw new ArgumentException("No workbook in this package");
@@ -54,6 +56,11 @@ namespace Syncfusion.XlsIO
                 }
                 return this;
             }
+        }
+
+        // The workbook is read into memory at once; there is nothing to release.
+        public void Dispose()
+        {
         }
     }
 }

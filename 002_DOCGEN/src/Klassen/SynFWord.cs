@@ -53,6 +53,7 @@ namespace DOCGEN.Klassen
                                 paraImage.AppendBreak(BreakType.LineBreak);
                                 Image image = Image.FromFile(@"x:\docdemo\unterschriften\solnofen1.png");
                                 paraImage.AppendPicture(image);
+                                image.Dispose();
                                 paraImage.AppendBreak(BreakType.LineBreak);
                                 paraImage.AppendText(docvalue.Value.ToString());
                                 bookmarkNavigator.InsertParagraph(paraImage);
@@ -120,29 +121,27 @@ namespace DOCGEN.Klassen
                     // Every occurrence of the placeholder is handled, matching case and whole
                     // words only.
                     TextSelection[] platzhalter = wordDocument.FindAll("ZenvoNo", false, true);
-                    foreach (TextSelection i in platzhalter)
+                    foreach (TextSelection i in platzhalter ?? new TextSelection[0])
                     {
                         WTextRange range = i.GetAsOneRange();
                         WTextBody ownerBody = (WTextBody)((WTextRange)range).OwnerParagraph.OwnerTextBody;
                         int index = ownerBody.ChildEntities.IndexOf((Entity)((WTextRange)range).OwnerParagraph);
 
                         // An empty paragraph directly before the placeholder is removed; the
-                        // placeholder's paragraph then moves down by one, so index is one too high
-                        // for the check below.
+                        // placeholder's paragraph then moves up by one, and index with it.
                         if (index > 0 && ownerBody.ChildEntities[index - 1] is WParagraph && (ownerBody.ChildEntities[index - 1] as WParagraph).Items.Count == 0)
                         {
                             //Removes the previous paragraph of the placeholder.
                             ownerBody.ChildEntities.RemoveAt(index - 1);
+                            index--;
                         }
 
                         if (index + 1 < ownerBody.ChildEntities.Count && ownerBody.ChildEntities[index + 1] is WParagraph && (ownerBody.ChildEntities[index + 1] as WParagraph).Items.Count == 0)
                         {
                             //Removes the next paragraph of the place holder.
                             int i2 = 0;
-                            // Up to four entities after the index are removed, and any failed
-                            // removal is ignored, so non-empty paragraphs following the
-                            // placeholder can be removed as well.
-                            while (i2 < 4)
+                            // Up to four empty paragraphs directly after the placeholder are removed.
+                            while (i2 < 4 && index + 1 < ownerBody.ChildEntities.Count && ownerBody.ChildEntities[index + 1] is WParagraph && (ownerBody.ChildEntities[index + 1] as WParagraph).Items.Count == 0)
                             {
                                 // da die funktion nicht richt arbeitet muss remove 4 mal ausgeführt weren 
                                 try
@@ -160,7 +159,6 @@ namespace DOCGEN.Klassen
 
                 // now save and close
 
-                wordDocument.Save(@"x:\docdemo\unterschriften\gaga.docx");
                 MemoryStream outputStream = new MemoryStream();
                 wordDocument.Save(outputStream, fType);
                 wordDocument.Close();
