@@ -121,8 +121,9 @@ namespace DOCGEN.Tests
         [Fact]
         public void Generate_Word_Faksimile_ohne_Platzhalter()
         {
+            byte[] inhalt = Convert.FromBase64String(Vorlage);
             MemoryStream vorlage = new MemoryStream();
-            vorlage.Write(Convert.FromBase64String(Vorlage), 0, Convert.FromBase64String(Vorlage).Length);
+            vorlage.Write(inhalt, 0, inhalt.Length);
             using (ZipArchive zip = new ZipArchive(vorlage, ZipArchiveMode.Update, true))
             using (Stream teil = zip.GetEntry("word/document.xml").Open())
             {
