@@ -26,11 +26,9 @@ namespace DOCGEN.Klassen
         public string Generate_Word(string base64, clsDocData docdata)
         {
 
-            string retvalue="";
             MemoryStream stream = new MemoryStream(EncodeExtensions.DecodeBase642ByteArray(base64));
            
                 WordDocument wordDocument = new WordDocument(stream, Syncfusion.DocIO.FormatType.Automatic);
-                retvalue = wordDocument.ActualFormatType.ToString();
                 // The detected format is kept so the result is saved in the same format it was
                 // read in.
                 Syncfusion.DocIO.FormatType fType = wordDocument.ActualFormatType;
@@ -118,14 +116,14 @@ namespace DOCGEN.Klassen
                 // als Faksimile erstellen falls gewünscht
                 if (docdata.As_Faksimile == "True")
                 {
-                    // Every occurrence of the placeholder is handled, matching case and whole
-                    // words only.
+                    // Every occurrence of the placeholder is handled, ignoring case, whole words
+                    // only.
                     TextSelection[] platzhalter = wordDocument.FindAll("ZenvoNo", false, true);
-                    foreach (TextSelection i in platzhalter ?? new TextSelection[0])
+                    foreach (TextSelection auswahl in platzhalter ?? new TextSelection[0])
                     {
-                        WTextRange range = i.GetAsOneRange();
-                        WTextBody ownerBody = (WTextBody)((WTextRange)range).OwnerParagraph.OwnerTextBody;
-                        int index = ownerBody.ChildEntities.IndexOf((Entity)((WTextRange)range).OwnerParagraph);
+                        WTextRange range = auswahl.GetAsOneRange();
+                        WTextBody ownerBody = range.OwnerParagraph.OwnerTextBody;
+                        int index = ownerBody.ChildEntities.IndexOf(range.OwnerParagraph);
 
                         // An empty paragraph directly before the placeholder is removed; the
                         // placeholder's paragraph then moves up by one, and index with it.
@@ -139,9 +137,9 @@ namespace DOCGEN.Klassen
                         if (index + 1 < ownerBody.ChildEntities.Count && ownerBody.ChildEntities[index + 1] is WParagraph && (ownerBody.ChildEntities[index + 1] as WParagraph).Items.Count == 0)
                         {
                             //Removes the next paragraph of the place holder.
-                            int i2 = 0;
+                            int durchlauf = 0;
                             // Up to four empty paragraphs directly after the placeholder are removed.
-                            while (i2 < 4 && index + 1 < ownerBody.ChildEntities.Count && ownerBody.ChildEntities[index + 1] is WParagraph && (ownerBody.ChildEntities[index + 1] as WParagraph).Items.Count == 0)
+                            while (durchlauf < 4 && index + 1 < ownerBody.ChildEntities.Count && ownerBody.ChildEntities[index + 1] is WParagraph && (ownerBody.ChildEntities[index + 1] as WParagraph).Items.Count == 0)
                             {
                                 // da die funktion nicht richt arbeitet muss remove 4 mal ausgeführt weren 
                                 try
@@ -151,7 +149,7 @@ namespace DOCGEN.Klassen
                                 catch (Exception ex)
                                 {
                                 }
-                                i2 = i2 + 1;
+                                durchlauf = durchlauf + 1;
                             }
                         }
                     }
@@ -304,7 +302,7 @@ namespace DOCGEN.Klassen
         }
         public Image resizeImage(Image imgToResize, Size size)
         {
-            return (Image)(new Bitmap(imgToResize, size));
+            return new Bitmap(imgToResize, size);
         }
 
        
