@@ -25,7 +25,7 @@ namespace DOCGEN.Generator
 
         public DocGenerator_from_BELTATRA(string connectionstring,string tempdir)
         {
-            this.connectionstring = connectionstring; ;
+            this.connectionstring = connectionstring;
             this.tempdir = tempdir;
         }
 
@@ -59,8 +59,7 @@ namespace DOCGEN.Generator
                     clsDocData docData = new clsDocData();
                     docData.PartnerNr = "1234";
                     generate_docdata(dokumentid, ref docData);
-                    string return_documentstring = w.Generate_Word(dt.Rows[0][0].ToString(), docData);
-                    return return_documentstring;
+                    return w.Generate_Word(dt.Rows[0][0].ToString(), docData);
                    
 
                 case "XLSM":
@@ -76,9 +75,8 @@ namespace DOCGEN.Generator
                 case "FORMULAR":
                 case "DOKUMENT":
                     // für pdf nichts machen, direkt returnieren
-                    string documentstring6 = dt.Rows[0][0].ToString();
                     // PDF-type templates are returned unchanged as the stored column value.
-                    return documentstring6;
+                    return dt.Rows[0][0].ToString();
                 default:
                     Logger.Info("DocGenerator_from_BELTATRA: FileType unknown" +dokumenttyp);
                    // raus gehen
