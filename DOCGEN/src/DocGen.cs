@@ -41,7 +41,6 @@ namespace DOCGEN
         public DocGen(string Connectionstring)
         {
             connectionstring = Connectionstring;
-            DocData = DocData;
             db.connectionstring = connectionstring;
             Lic();
         }

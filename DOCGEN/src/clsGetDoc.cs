@@ -16,22 +16,20 @@ namespace DOCGEN
         public String test_filetype(string filename)
         {
             string base64 = ConvertFileToBase64(filename);
-            string x = get_doc_filetype(base64);
-
-            return x;
+            return get_doc_filetype(base64);
         }
 
         public String GetDocAsPDF(string Docid)
         {
            
-            string x=GetDoc(Docid);
-            string typ = get_doc_filetype(x);
+            string dokument=GetDoc(Docid);
+            string typ = get_doc_filetype(dokument);
             if (typ == "PDF")
-                return x;
+                return dokument;
             if (Enum.IsDefined(typeof(Syncfusion.DocIO.FormatType), typ))
             {
                 System.IO.MemoryStream pdf = new System.IO.MemoryStream();
-                Syncfusion.DocIO.DLS.WordDocument wordDoc = new Syncfusion.DocIO.DLS.WordDocument(new System.IO.MemoryStream(EncodeExtensions.DecodeBase642ByteArray(x)));
+                Syncfusion.DocIO.DLS.WordDocument wordDoc = new Syncfusion.DocIO.DLS.WordDocument(new System.IO.MemoryStream(EncodeExtensions.DecodeBase642ByteArray(dokument)));
                 Syncfusion.Pdf.PdfDocument pdfDoc = new Syncfusion.DocToPDFConverter.DocToPDFConverter().ConvertToPDF(wordDoc);
                 pdfDoc.Save(pdf);
                 pdfDoc.Close(true);
@@ -43,11 +41,11 @@ namespace DOCGEN
         public String GetDoc(string Docid)
         {
             BELTATRA_Database.BELTATRA_DB db = new BELTATRA_Database.BELTATRA_DB(connectionstring);
-            string x = db.GetDocumentAsBase64(Docid);
+            string dokument = db.GetDocumentAsBase64(Docid);
             if (Docid != "")
             {
             
-                return x;
+                return dokument;
             }
             else
             {
@@ -89,10 +87,10 @@ namespace DOCGEN
             
             try
             {
-                Syncfusion.DocIO.DLS.WordDocument test_1st_wordDoc = new Syncfusion.DocIO.DLS.WordDocument(stream);
-                sFileReturn = test_1st_wordDoc.ActualFormatType.ToString();
-                test_1st_wordDoc.Close();
-                test_1st_wordDoc = null;
+                Syncfusion.DocIO.DLS.WordDocument wordDoc = new Syncfusion.DocIO.DLS.WordDocument(stream);
+                sFileReturn = wordDoc.ActualFormatType.ToString();
+                wordDoc.Close();
+                wordDoc = null;
 
                 return sFileReturn;
             }
